@@ -280,6 +280,19 @@ namespace jp.seldarix.telledex.Text2Speech
 		private bool Isstoped = false;
 
 		/// <summary>
+		/// プレイヤーを作り、SoundFile を最初から再生
+		/// </summary>
+		public void play()
+		{
+			this.close();
+			playcnt = 1;
+			this.player = new WindowsMediaPlayer();
+			this.player.PlayStateChange += (NewState) => playStateChange();
+			this.player.URL = SoundFile;
+			this.replay();
+		}
+
+		/// <summary>
 		/// 再生
 		/// </summary>
 		public void replay()

@@ -90,7 +90,7 @@ namespace jp.seldarix.telledex.kabutalk
             tts.Text2SpeechStatus += Text2SpeechStateChange;
             if (tts.chkSapiVoice("sapi_Microsoft Haruka Desktop"))
             {
-                voiceKey = "Microsoft Haruka Desktop";
+                voiceKey = "sapi_Microsoft Haruka Desktop";
             }
             else
             {
@@ -407,6 +407,8 @@ namespace jp.seldarix.telledex.kabutalk
                     break;
                 case Text2SpeechPlayStatus.OpenJTalkPlayEnd:
                     //OpenJTalkの読み上げ終了
+                    listNum++;
+                    TalkStackInfos();
                     break;
                 case Text2SpeechPlayStatus.OpenJTalkWaveCreateEnd:
                     //OpenJTalkの波形データ作成終了
@@ -808,6 +810,7 @@ namespace jp.seldarix.telledex.kabutalk
         //--ウィンドウ---
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
         }
 
         private void Window_LocationChanged(object sender, EventArgs e)

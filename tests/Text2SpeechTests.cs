@@ -32,6 +32,12 @@ namespace KabuTalk.Tests
             return tts;
         }
 
+        // 終わらない読み上げでテストが止まらないように
+        private static async Task Within(Task speech)
+        {
+            Assert.Same(speech, await Task.WhenAny(speech, Task.Delay(30000)));
+        }
+
         private static void Save<T>(string file, ObservableCollection<T> list)
         {
             using (var writer = new StreamWriter(WinFormsApp.LocalUserAppDataPath + file))
@@ -49,7 +55,7 @@ namespace KabuTalk.Tests
             var tts = NewSpeech(2);
             Dictionary<string, Voice> voices = tts.GetVoiceList();
 
-            await tts.SpeechAsync("日経平均株価。28500円。前日比。+120円", voices["openjtalk_mei_normal"]);
+            await Within(tts.SpeechAsync("日経平均株価。28500円。前日比。+120円", voices["openjtalk_mei_normal"]));
 
             string text = Assert.Single(Directory.GetFiles(TempDir, "*.txt"));
             Assert.Equal("にっけいへいきん。28500円。+120円", File.ReadAllText(text));
@@ -71,7 +77,7 @@ namespace KabuTalk.Tests
             var tts = NewSpeech(1);
             Task speech = tts.SpeechAsync("停止", tts.GetVoiceList()["openjtalk_mei_normal"]);
             tts.StopSpeech();
-            await speech;
+            await Within(speech);
             Assert.Equal(new[] { Text2SpeechPlayStatus.OpenJTalkWaveCreateStart, Text2SpeechPlayStatus.OpenJTalkWaveCreateEnd }, statuses.ToArray());
         }
     }

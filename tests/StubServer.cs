@@ -18,10 +18,7 @@ namespace KabuTalk.Tests
 
         public StubServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             Url = "http://127.0.0.1:" + port + "/";
             process = Process.Start(new ProcessStartInfo("python3",
                 "-m http.server " + port + " --bind 127.0.0.1 --directory \"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server") + "\"")
@@ -45,11 +42,16 @@ namespace KabuTalk.Tests
         /// <summary>127.0.0.1 で何も待ち受けていないポートの URL</summary>
         public static string DeadUrl()
         {
+            return "http://127.0.0.1:" + FreePort() + "/kabutalk/version.xml";
+        }
+
+        private static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            return "http://127.0.0.1:" + port + "/kabutalk/version.xml";
+            return port;
         }
 
         public void Dispose()

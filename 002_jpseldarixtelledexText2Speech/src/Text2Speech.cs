@@ -65,6 +65,7 @@ namespace jp.seldarix.telledex.Text2Speech
 
 		// OpenJTalk (open_jtalk, dic, voice) の置き場所
 		private static readonly string OpenJTalkDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpenJTalk");
+		private static readonly string OpenJTalkVoiceDir = Path.Combine(OpenJTalkDir, "voice");
 
 		private textplayer player = new textplayer();
 		private TaskCompletionSource<bool> playEnd;
@@ -108,9 +109,9 @@ namespace jp.seldarix.telledex.Text2Speech
 				// SAPI (System.Speech) が使えない環境
 				Console.WriteLine("Exception source: {0} > GetVoiceList", e.Source + " : " + e.Message);
 			}
-			if (Directory.Exists(Path.Combine(OpenJTalkDir, "voice")))
+			if (Directory.Exists(OpenJTalkVoiceDir))
 			{
-				foreach (string file in Directory.GetFiles(Path.Combine(OpenJTalkDir, "voice"), "*.htsvoice"))
+				foreach (string file in Directory.GetFiles(OpenJTalkVoiceDir, "*.htsvoice"))
 				{
 					string name = Path.GetFileNameWithoutExtension(file);
 					voices[OpenJTalkKey + name] = new Voice { Engine = "openjtalk", Name = name };
@@ -223,7 +224,7 @@ namespace jp.seldarix.telledex.Text2Speech
 			onStatus(Text2SpeechPlayStatus.OpenJTalkWaveCreateStart);
 			var psi = new ProcessStartInfo(Path.Combine(OpenJTalkDir, "open_jtalk"), string.Format(CultureInfo.InvariantCulture,
 				"-x \"{0}\" -m \"{1}\" -r {2} -ow \"{3}\" \"{4}\"",
-				Path.Combine(OpenJTalkDir, "dic"), Path.Combine(OpenJTalkDir, "voice", voiceName + ".htsvoice"), Speed, file + ".wav", file + ".txt"))
+				Path.Combine(OpenJTalkDir, "dic"), Path.Combine(OpenJTalkVoiceDir, voiceName + ".htsvoice"), Speed, file + ".wav", file + ".txt"))
 			{
 				UseShellExecute = false,
 				CreateNoWindow = true

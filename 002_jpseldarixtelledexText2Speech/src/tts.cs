@@ -173,11 +173,12 @@ namespace jp.seldarix.telledex.Text2Speech
 			{
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomigana>));
-				StreamReader reader = new StreamReader(
-					System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomigana, new UTF8Encoding(false));
-				YomiganaList = (ObservableCollection<Yomigana>)serializer.Deserialize(
-					XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
-				reader.Close();
+				using (StreamReader reader = new StreamReader(
+					System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomigana, new UTF8Encoding(false)))
+				{
+					YomiganaList = (ObservableCollection<Yomigana>)serializer.Deserialize(
+						XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+				}
 			}
 			catch (Exception exc)
 			{
@@ -214,11 +215,12 @@ namespace jp.seldarix.telledex.Text2Speech
 			{
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomitobashi>));
-				StreamReader reader = new StreamReader(
-					System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomitobashi, new UTF8Encoding(false));
-				YomitobashiList = (ObservableCollection<Yomitobashi>)serializer.Deserialize(
-					XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
-				reader.Close();
+				using (StreamReader reader = new StreamReader(
+					System.Windows.Forms.Application.LocalUserAppDataPath + FileNameYomitobashi, new UTF8Encoding(false)))
+				{
+					YomitobashiList = (ObservableCollection<Yomitobashi>)serializer.Deserialize(
+						XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+				}
 			}
 			catch (Exception exc)
 			{

@@ -365,9 +365,10 @@ namespace jp.seldarix.telledex.kabutalk
                 if (File.Exists(settingPath))
                 {
                     XmlSerializer xmlReader = new XmlSerializer(typeof(ObservableCollection<StockSetting>));
-                    StreamReader sr = new StreamReader(settingPath, new UTF8Encoding(false));
-                    stockSettings = (ObservableCollection<StockSetting>)xmlReader.Deserialize(sr);
-                    sr.Close();
+                    using (StreamReader sr = new StreamReader(settingPath, new UTF8Encoding(false)))
+                    {
+                        stockSettings = (ObservableCollection<StockSetting>)xmlReader.Deserialize(sr);
+                    }
                 }
             }
             catch (Exception e)
@@ -777,7 +778,7 @@ namespace jp.seldarix.telledex.kabutalk
                             Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(color))
                         };
                         Display_StockInfos.Inlines.Add(run_Comparison);
-                        Display_StockInfos.Inlines.Add(" 円（" + strChange[1] + Environment.NewLine);
+                        Display_StockInfos.Inlines.Add(" 円（" + (strChange.Length > 1 ? strChange[1] : "---%）") + Environment.NewLine);
                     }
                 }
             }
@@ -834,6 +835,8 @@ namespace jp.seldarix.telledex.kabutalk
         {
             try
             {
+                this._notifyIcon.Dispose();     //タスクトレイアイコンの破棄
+
                 //読み上げが動いている場合は、プレイヤーを止める
                 if (tts != null)
                 {

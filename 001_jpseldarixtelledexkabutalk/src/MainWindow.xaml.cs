@@ -152,8 +152,7 @@ namespace jp.seldarix.telledex.kabutalk
             {
                 foreach (StockSetting ss in stockSettings)
                 {
-                    StockInfos info = null;
-                    info = await stockinfo.getStockInfo(ss.Code);
+                    StockInfos info = await stockinfo.getStockInfo(ss.Code);
                     info.Setting = ss;
                     if (previousinfoslist != null)
                     {
@@ -174,8 +173,7 @@ namespace jp.seldarix.telledex.kabutalk
             {
                 //ダミー情報
                 StockSetting ss = new StockSetting { Active = true, Code = "998407", Name = "日経平均株価", Speach = true, Voice = "sapi_Microsoft Haruka Desktop" };
-                StockInfos info = null;
-                info = await stockinfo.getStockInfo(ss.Code);
+                StockInfos info = await stockinfo.getStockInfo(ss.Code);
                 info.Setting = ss;
                 stockinfoslist.Add(info);
             }
@@ -200,7 +198,7 @@ namespace jp.seldarix.telledex.kabutalk
             if (infoslist.Count > listNum)
             {
                 //求めたリスト数を超えない場合
-                var stockInfo = infoslist[listNum] as StockInfos;
+                var stockInfo = infoslist[listNum];
                 if (stockInfo.Setting.Active && stockInfo.Setting.Speach && !string.IsNullOrEmpty(stockInfo.Name) && !string.IsNullOrEmpty(stockInfo.Price))
                 {
                     //「現在値」が同じ値で発表しない
@@ -647,8 +645,6 @@ namespace jp.seldarix.telledex.kabutalk
             //株価取得
             infoslist = await this.getStockInfo();
 
-            var sb = new StringBuilder();
-
             //株価情報を表示
             bool startline = true;
             Display_StockInfos.Inlines.Clear();
@@ -696,14 +692,14 @@ namespace jp.seldarix.telledex.kabutalk
 
                     //TextBlockに複数の色を使っての表示
                     //銘柄名は太字表示
-                    Run run_SimeiName = new Run(info.Name + Environment.NewLine)
+                    Run run_StockName = new Run(info.Name + Environment.NewLine)
                     {
                         FontWeight = FontWeights.Bold,
                         Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Settings.Default.FontColor))
                     };
 
                     //リンクを貼り付ける
-                    Hyperlink hlink = new Hyperlink(run_SimeiName)
+                    Hyperlink hlink = new Hyperlink(run_StockName)
                     {
                         NavigateUri = new Uri("http://stocks.finance.yahoo.co.jp/stocks/detail/?code=" + info.Code),
                         TextDecorations = null  //アンダーライン不要

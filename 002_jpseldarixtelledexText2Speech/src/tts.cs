@@ -106,12 +106,12 @@ namespace jp.seldarix.telledex.Text2Speech
 			{
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomigana>));
-				StreamWriter wreader = new StreamWriter(
+				StreamWriter writer = new StreamWriter(
 					System.Windows.Forms.Application.LocalUserAppDataPath + @"\YomiganaList.xml",
 					false,
 					new UTF8Encoding(false));
-				serializer.Serialize(wreader, yomiganaCollection.YomiganaList);
-				wreader.Close();
+				serializer.Serialize(writer, yomiganaCollection.YomiganaList);
+				writer.Close();
 			}
 			catch (Exception exc)
 			{
@@ -130,12 +130,12 @@ namespace jp.seldarix.telledex.Text2Speech
 			{
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomitobashi>));
-				StreamWriter wreader = new StreamWriter(
+				StreamWriter writer = new StreamWriter(
 					System.Windows.Forms.Application.LocalUserAppDataPath + @"\YomitobashiList.xml",
 					false,
 					new UTF8Encoding(false));
-				serializer.Serialize(wreader, yomitobashiCollection.YomitobashiList);
-				wreader.Close();
+				serializer.Serialize(writer, yomitobashiCollection.YomitobashiList);
+				writer.Close();
 			}
 			catch (Exception exc)
 			{

@@ -8,7 +8,7 @@ using Xunit;
 namespace KabuTalk.Tests
 {
     /// <summary>
-    /// 起動 (ジョブ 1): MainWindow.ini_YomiganaYomitobasiList が書き出す既定のリストが、その名前で埋め込まれ、
+    /// 起動: MainWindow.ini_YomiganaYomitobasiList が書き出す既定のリストが、その名前で埋め込まれ、
     /// 読み上げライブラリの読める形であること (MainWindow は WPF なので Mono では動かせない)
     /// </summary>
     public class StartTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace KabuTalk.Tests
 {
     /// <summary>
-    /// 株価の取得 (ジョブ 2, 4) を、MainWindow と同じく Service "yahoo" の StockInfo でスタンドインの詳細ページから行う
+    /// 株価の取得を、MainWindow と同じく Service "yahoo" の StockInfo でスタンドインの詳細ページから行う
     /// </summary>
     public class StockInfoTests : IClassFixture<StubServer>
     {

@@ -12,7 +12,7 @@ using WinFormsApp = System.Windows.Forms.Application;
 namespace KabuTalk.Tests
 {
     /// <summary>
-    /// 読み上げ (ジョブ 9, 3, 5) を MainWindow と同じ繋ぎ方で、OpenJTalk のスタンドイン (espeak-ng) を通して行う
+    /// 読み上げを MainWindow と同じ繋ぎ方で、OpenJTalk のスタンドイン (espeak-ng) を通して行う
     /// </summary>
     public class Text2SpeechTests
     {

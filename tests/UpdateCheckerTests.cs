@@ -6,7 +6,7 @@ using Xunit;
 namespace KabuTalk.Tests
 {
     /// <summary>
-    /// 更新確認 (ジョブ 10) をスタンドインの更新サーバーに対して行う。
+    /// 更新確認をスタンドインの更新サーバーに対して行う。
     /// Mono には WPF が無いので、更新ありの分岐は UpDateWindow を作る所で PresentationFramework の読込みに失敗する。
     /// </summary>
     public class UpdateCheckerTests : IClassFixture<StubServer>

@@ -107,7 +107,7 @@ namespace jp.seldarix.telledex.Text2Speech
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomigana>));
 				StreamWriter writer = new StreamWriter(
-					System.Windows.Forms.Application.LocalUserAppDataPath + @"\YomiganaList.xml",
+					System.Windows.Forms.Application.LocalUserAppDataPath + YomiganaCollection.FileNameYomigana,
 					false,
 					new UTF8Encoding(false));
 				serializer.Serialize(writer, yomiganaCollection.YomiganaList);
@@ -131,7 +131,7 @@ namespace jp.seldarix.telledex.Text2Speech
 				XmlSerializer serializer = new XmlSerializer(
 					typeof(ObservableCollection<Yomitobashi>));
 				StreamWriter writer = new StreamWriter(
-					System.Windows.Forms.Application.LocalUserAppDataPath + @"\YomitobashiList.xml",
+					System.Windows.Forms.Application.LocalUserAppDataPath + YomitobashiCollection.FileNameYomitobashi,
 					false,
 					new UTF8Encoding(false));
 				serializer.Serialize(writer, yomitobashiCollection.YomitobashiList);
